@@ -13,8 +13,7 @@ namespace Microsoft.Office.Interop.Word
 {
     public enum WdAlertLevel : int
     {
-        wdAlertsNone = 0,
-        wdAlertsAll = -1
+        wdAlertsNone = 0
     }
 
     public enum WdSaveOptions : int
@@ -32,11 +31,9 @@ namespace Microsoft.Office.Interop.Word
 
     public class ApplicationClass : Application
     {
-        private readonly Documents documents = new Documents();
-
-        public WdAlertLevel DisplayAlerts { get; set; } = WdAlertLevel.wdAlertsAll;
+        public WdAlertLevel DisplayAlerts { get; set; }
         public bool ScreenUpdating { get; set; } = true;
-        public Documents Documents { get { return documents; } }
+        public Documents Documents { get; } = new Documents();
 
         // 没有窗口，也没有要保存的内容
         public void Quit(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument) { }
