@@ -128,14 +128,15 @@ namespace CheckDocTrackRevisions
             // 激活文档
             wordDoc.Activate();         // 激活文档
 
-            // If reading Revisions throws, the count stays 0 and the run still exits with Enable.
+            // If reading Revisions throws, the count is unknown (-1); the document is still closed
+            // and the run exits with Exception.
             int tracked_count = 0;      // 存放文档中的修订数目
             try
             {
                 // 统计文档的修订数量
                 tracked_count = wordDoc.Revisions.Count;
             }
-            catch (Exception excep) { }
+            catch (Exception excep) { tracked_count = -1; }
 
 
             // 关闭文档
@@ -148,6 +149,10 @@ namespace CheckDocTrackRevisions
             // 释放COM对象
             releaseCOMObject(wordDoc);
             releaseCOMObject(wordDocs);
+
+            // 修订数目未知，程序异常
+            if (tracked_count < 0)
+                Environment.Exit((int)ExitCode.Exception);
 
             // 退出程序
             Environment.Exit(tracked_count == 0 ? (int)ExitCode.Enable : (int)ExitCode.Disable);
