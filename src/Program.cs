@@ -140,11 +140,11 @@ namespace CheckDocTrackRevisions
 
 
             // 关闭文档
-            object SaveChanges = Missing.Value ;
-            object newOpt = WdSaveOptions.wdDoNotSaveChanges;        // 不保存
+            object missingOpt = Missing.Value ;
+            object saveOpt = WdSaveOptions.wdDoNotSaveChanges;        // 不保存
             // The first argument discards changes, and Missing leaves OriginalFormat and
             // RouteDocument at their defaults.
-            wordDoc.Close(ref newOpt, ref SaveChanges, ref SaveChanges);
+            wordDoc.Close(ref saveOpt, ref missingOpt, ref missingOpt);
 
             // 释放COM对象
             releaseCOMObject(wordDoc);
