@@ -47,7 +47,7 @@ namespace CheckDocTrackRevisions
                 // 获取已经运行中应用程序(Word)
                 word = (Word.Application)Marshal.GetActiveObject("Word.Application");
             }
-            catch (Exception e)
+            catch (Exception)
             { 
                 // 最多尝试十次
                 int tryNum = 10;
@@ -69,7 +69,7 @@ namespace CheckDocTrackRevisions
                         // 关闭屏幕更新，如果是使用程序第一次打开Word实例，这里会报COM异常
                         word.ScreenUpdating = false;
                     }
-                    catch (COMException ecom)
+                    catch (COMException)
                     {
                         // 出现了COM异常，剩余尝试次数减一
                         tryNum -= 1;
@@ -119,7 +119,7 @@ namespace CheckDocTrackRevisions
                 wordDoc = wordDocs.OpenNoRepairDialog(FileName: openPath,
                                                         ReadOnly: true);
             }
-            catch (COMException comEx)
+            catch (COMException)
             {
                 // 程序异常 
                 Environment.Exit((int)ExitCode.Exception);
@@ -136,7 +136,7 @@ namespace CheckDocTrackRevisions
                 // 统计文档的修订数量
                 tracked_count = wordDoc.Revisions.Count;
             }
-            catch (Exception excep) { tracked_count = -1; }
+            catch (Exception) { tracked_count = -1; }
 
 
             // 关闭文档
@@ -201,7 +201,7 @@ namespace CheckDocTrackRevisions
                     // 返回关闭成功
                     return true;
                 }
-                catch (COMException comEx)
+                catch (COMException)
                 {
                     // 失败休息0.5s
                     System.Threading.Thread.Sleep(500);
